@@ -78,7 +78,8 @@ namespace CydaRio
                 type_Date,
                 type_DataUnknownFormat,
                 type_Integer,
-                type_Double
+                type_Double,
+                type_Text
             }
             internal int ColNumber = NoColNumber;
 
@@ -379,6 +380,8 @@ namespace CydaRio
             // the new text.
             m_IsNewValuePresent[i] = false;
         }
+
+        public string this[int i] => get_Value(i);
 
         public string get_Value(int i)
         {

@@ -120,7 +120,7 @@ namespace CydaRio
                 {
                     switch (cf.Columns[c].ColumnType)
                     {
-                        case CSVFile.Column.ColumnTypes.type_Unassigned:
+                        case CSVFile.Column.ColumnTypes.type_Unknown:
                             throw new ApplicationException("Column type is required for column: " + cfcc.DB_ColumnName);
                         case CSVFile.Column.ColumnTypes.type_String:
                             Line_SetString(name, cf.Value_AsString(c, false), true);
