@@ -80,13 +80,13 @@ public class ExcelMassPasteHelper
             {
                 switch (col.ColumnType)
                 {
-                    case CSVFile.Column.ColumnTypes.String:
+                    case CSVFile.Column.ColumnTypes.type_String:
                         Add(cf.Value_AsString(i)!);
                         break;
-                    case CSVFile.Column.ColumnTypes.Text:
+                    case CSVFile.Column.ColumnTypes.type_Text:
                         AddText(cf.Value_AsString(i)!);
                         break;
-                    case CSVFile.Column.ColumnTypes.Date:
+                    case CSVFile.Column.ColumnTypes.type_Date:
                         // Only values starting with a digit are parsed as dates. Null and other
                         // values are written as text.
                         if (cf[i] != null && char.IsDigit(cf[i]![0]))
@@ -98,7 +98,7 @@ public class ExcelMassPasteHelper
                             AddText(cf.Value_AsString(i)!);
                         }
                         break;
-                    case CSVFile.Column.ColumnTypes.DateUnknownFormat:
+                    case CSVFile.Column.ColumnTypes.type_DataUnknownFormat:
                         if (cf[i] != null && char.IsDigit(cf[i]![0]))
                         {
                             AddDate(cf.Value_AsDateUnknownFormat(i));
@@ -108,7 +108,7 @@ public class ExcelMassPasteHelper
                             AddText(cf.Value_AsString(i)!);
                         }
                         break;
-                    case CSVFile.Column.ColumnTypes.Int:
+                    case CSVFile.Column.ColumnTypes.type_Integer:
                         // A value that fails the loose number check is kept as text, so it is not
                         // lost or reinterpreted.
                         if (IsNumber(cf[i]))
@@ -120,7 +120,7 @@ public class ExcelMassPasteHelper
                             AddText(cf.Value_AsString(i)!);
                         }
                         break;
-                    case CSVFile.Column.ColumnTypes.Double:
+                    case CSVFile.Column.ColumnTypes.type_Double:
                         if (IsNumber(cf[i]))
                         {
                             AddDouble(cf.Value_AsDouble(i));
