@@ -48,6 +48,7 @@ namespace CydaRio
 
             set
             {
+                m_IsCmdLine = true;
                 m_CmdLine = value;
             }
         }
@@ -229,12 +230,20 @@ namespace CydaRio
                         }
                         else
                         {
-                            switch (Strings.Mid(s, 2, 1) ?? "")
+                            i = 2;
+                            // Scans the count after the sign; the unit letter follows it. A missing
+                            // count, as in "+d", leaves an empty number and fails the format.
+                            for (; Strings.StrComp(Strings.Mid(s, i, 1), "0", CompareMethod.Binary) >= 0 && Strings.StrComp(Strings.Mid(s, i, 1), "9", CompareMethod.Binary) <= 0; i++)
+                            {
+                                // szuka liczby przed literą (d m w)
+                            }
+
+                            switch (Strings.Mid(s, i, 1) ?? "")
                             {
                                 case "d":
                                 case "m":
                                     {
-                                        term = Strings.Mid(s, 2, 1);
+                                        term = Strings.Mid(s, i, 1);
                                         break;
                                     }
 
@@ -251,21 +260,14 @@ namespace CydaRio
                                     }
                             }
 
-                            i = 3;
-                            // Scans digits after the unit letter; a missing count, as in "+d",
-                            // leaves an empty number and fails the format.
-                            for (; Strings.StrComp(Strings.Mid(s, i, 1), "0", CompareMethod.Binary) >= 0 && Strings.StrComp(Strings.Mid(s, i, 1), "9", CompareMethod.Binary) <= 0; i++)
-                            {
-                                // szuka liczby po litere (d m w)
-                            }
-
-                            if (!Information.IsNumeric(Strings.Mid(s, 3, i - 3)))
+                            if (!Information.IsNumeric(Strings.Mid(s, 2, i - 2)))
                             {
                                 jest_format = false;
                                 break;
                             }
 
-                            wynik = DateAndTime.DateAdd(term, przyrost * Conversions.ToLong(Strings.Mid(s, 3, i - 3)), wynik);
+                            wynik = DateAndTime.DateAdd(term, przyrost * Conversions.ToLong(Strings.Mid(s, 2, i - 2)), wynik);
+                            i++;
                         }
 
                         // Keeps parsing the rest; in the error message s is the unparsed tail, not
