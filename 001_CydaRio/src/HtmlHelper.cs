@@ -202,13 +202,12 @@ namespace CydaRio
                             encode = false;
                             break;
                         default:
-                            // Characters from 0x10 upward that compare lower than the literal
-                            // under current-culture rules are written as decimal references from
-                            // Strings.Asc. All other characters are written unchanged.
-                            if ((c >= '\x0010') && (string.Compare(c.ToString(), "Ā", false) < 0))
+                            // Characters from 0xA0 up to 'Ā' are written as decimal references
+                            // to their code points. All other characters are written unchanged.
+                            if ((c >= '\x00A0') && (c < 'Ā'))
                             {
                                 output.Write("&#");
-                                output.Write(Strings.Asc(c).ToString(System.Globalization.NumberFormatInfo.InvariantInfo));
+                                output.Write(((int)c).ToString(System.Globalization.NumberFormatInfo.InvariantInfo));
                                 output.Write(";");
                                 encode = false;
                             }
