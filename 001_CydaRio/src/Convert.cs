@@ -133,7 +133,7 @@ namespace CydaRio
         {
             // http://objectmix.com/dotnet/187665-numbers-words-c.html
             StringBuilder ret = new StringBuilder();
-            string s = d.ToString("N", new CultureInfo("en-US"));
+            string s = d.ToString("N2", new CultureInfo("en-US"));
             bool fractional = false;
             for (int i = 0; i <= s.Length - 1; i++)
             {
