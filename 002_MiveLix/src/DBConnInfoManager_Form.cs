@@ -9,7 +9,7 @@ namespace MiveLix;
 /// https://stackoverflow.com/questions/2547481/best-way-to-edit-a-database-within-a-program-without-using-non-native-applicatio
 /// A data grid you can edit which is used to manage a list of dbConnInfos.
 /// </summary>
-internal class DBConnInfoManager_Form : System.Windows.Forms.Form
+public class DBConnInfoManager_Form : System.Windows.Forms.Form
 {
 	/// <summary>
 	/// This is the list of dbConnInfos.

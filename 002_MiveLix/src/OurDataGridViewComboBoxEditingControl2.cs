@@ -26,6 +26,7 @@ namespace MiveLix
         public OurDataGridViewComboBoxEditingControl2(ref ComboBox cbo)
         {
             _columns = new ColumnCollection();
+            TextUpdate += OurDataGridViewComboBoxEditingControl_TextUpdate;
             this.Anchor = cbo.Anchor;
             this.BackColor = cbo.BackColor;
             this.BackgroundImage = cbo.BackgroundImage;
@@ -67,6 +68,7 @@ namespace MiveLix
         public OurDataGridViewComboBoxEditingControl2()
         {
             _columns = new ColumnCollection();
+            TextUpdate += OurDataGridViewComboBoxEditingControl_TextUpdate;
             this.DrawMode = DrawMode.OwnerDrawFixed;
         }
 
