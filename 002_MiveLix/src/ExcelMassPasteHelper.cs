@@ -87,9 +87,9 @@ public class ExcelMassPasteHelper
                         AddText(cf.Value_AsString(i)!);
                         break;
                     case CSVFile.Column.ColumnTypes.type_Date:
-                        // Only values starting with a digit are parsed as dates. Null and other
-                        // values are written as text.
-                        if (cf[i] != null && char.IsDigit(cf[i]![0]))
+                        // Only values starting with a digit are parsed as dates. Null, empty and
+                        // other values are written as text.
+                        if (!string.IsNullOrEmpty(cf[i]) && char.IsDigit(cf[i]![0]))
                         {
                             AddDate(cf.Value_AsDate(i));
                         }
@@ -99,7 +99,7 @@ public class ExcelMassPasteHelper
                         }
                         break;
                     case CSVFile.Column.ColumnTypes.type_DataUnknownFormat:
-                        if (cf[i] != null && char.IsDigit(cf[i]![0]))
+                        if (!string.IsNullOrEmpty(cf[i]) && char.IsDigit(cf[i]![0]))
                         {
                             AddDate(cf.Value_AsDateUnknownFormat(i));
                         }
@@ -175,6 +175,34 @@ public class ExcelMassPasteHelper
     /// Returns only the batch currently being filled, not the whole content.
     /// </summary>
     public override string ToString() => list[0].sb.ToString();
+
+    /// <summary>
+    /// Pastes all rows into the worksheet from the given cell, batch by batch through the
+    /// clipboard, oldest first. A paste that Excel refuses is tried again after PASTE_DELAY_SEC
+    /// seconds, up to PASTE_MAX_RETRY tries.
+    /// </summary>
+    public void PasteToWorksheet(Microsoft.Office.Interop.Excel.Worksheet ws, int Row, int Column)
+    {
+        AddEOL();
+        for (int b = list.Count - 1; b >= 0; b--)
+        {
+            if (list[b].Lines == 0) continue;
+            CopyToClipboard(list[b].sb.ToString());
+            for (int retry = 1; ; retry++)
+            {
+                try
+                {
+                    ws.Paste(ws.Cells[Row, Column]);
+                    break;
+                }
+                catch (System.Runtime.InteropServices.COMException) when (retry < PASTE_MAX_RETRY)
+                {
+                    Thread.Sleep(PASTE_DELAY_SEC * 1000);
+                }
+            }
+            Row += list[b].Lines;
+        }
+    }
 
     private void CopyToClipboard(string html)
     {
