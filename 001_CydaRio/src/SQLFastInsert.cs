@@ -251,7 +251,7 @@ namespace CydaRio
         {
             if (m_Sql != null)
             {
-                DB.Database.ExecuteSqlRaw(m_Sql.ToString());
+                DB.Database.ExecuteSqlRaw(m_Sql.ToString().Replace("{", "{{").Replace("}", "}}"));
                 if (m_Sql.Length > m_Sql_MaxLen)
                     m_Sql_MaxLen = m_Sql.Length + 1000;
 

@@ -42,7 +42,7 @@ public class SQLFastInsertTests : IDisposable
     {
         using var db = new CountingContext(dbFile);
         db.Database.ExecuteSqlRaw("create table Imp(Name text, Day text, Amount real, Qty integer)");
-        using var cf = Csv("Name;Date;Amount;Qty\n" + string.Join("\n", Enumerable.Range(1, 6).Select(i => $"N{i};2024-03-{i:00};{i}.5;{i}")) + "\nO'Brien;;;\n");
+        using var cf = Csv("Name;Date;Amount;Qty\n" + string.Join("\n", Enumerable.Range(1, 6).Select(i => $"N{i};2024-03-{i:00};{i}.5;{i}")) + "\nO'Brien {USB-C};;;\n");
         cf.Init([new("Name", "Name", type_String), new("Date", "Day", type_Date), new("Amount", "Amount", type_Double), new("Qty", "Qty", type_Integer)]);
 
         using (var fi = new SQLFastInsert(db) { SendSQLEveryNLines = 2, SendNewTranEveryNLines = 4 })
@@ -72,7 +72,7 @@ public class SQLFastInsertTests : IDisposable
         Assert.Equal(7, rows.Count);
         for (int i = 1; i <= 6; i++)
             Assert.Equal(new object[] { "N" + i, $"2024-3-{i} 0:0:0", i + 0.5, (long)i }, rows[i - 1]);
-        Assert.Equal(new object[] { "O'Brien", DBNull.Value, DBNull.Value, DBNull.Value }, rows[6]);
+        Assert.Equal(new object[] { "O'Brien {USB-C}", DBNull.Value, DBNull.Value, DBNull.Value }, rows[6]);
     }
 
     [Fact]
