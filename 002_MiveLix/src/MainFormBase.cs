@@ -45,8 +45,10 @@ namespace MiveLix
                 f.WindowState = FormWindowState.Maximized;
                 f.Show();
 
-                // A form may flag during Show that it cannot stay open; that is reported as a
-                // failed open.
+                // A form may flag during Show that it cannot stay open; it is closed and that is
+                // reported as a failed open.
+                if (f.FormMustClose)
+                    f.Close();
                 return !f.FormMustClose;
             }
             catch (Exception)

@@ -165,7 +165,10 @@ public class MainFormBaseTests : IDisposable
         Assert.True(first.IsDisposed);
         Assert.Equal([second], main.MdiChildren);
 
-        Assert.False(main.OurOpenMDIForm(new Child { MustClose = true }));
+        var refusing = new Child { MustClose = true };
+        Assert.False(main.OurOpenMDIForm(refusing));
+        Assert.True(refusing.IsDisposed);
+        Assert.Empty(main.MdiChildren);
     }
 
     [Fact]
