@@ -156,7 +156,9 @@ namespace CydaRio
             int arrayPos = 0;
             foreach (var co in m_Columns)
             {
-                co.ColNumber = arrayPos++;
+                if (co != null)
+                    co.ColNumber = arrayPos;
+                arrayPos++;
             }
         }
         /// <summary>
@@ -177,7 +179,8 @@ namespace CydaRio
 
             foreach (var co in m_Columns)
             {
-                co.ColNumber = Column.NoColNumber;
+                if (co != null)
+                    co.ColNumber = Column.NoColNumber;
             }
 
             string s;
@@ -222,20 +225,20 @@ namespace CydaRio
                             break;
                         }
                     }
-                    // The caption is looked for only in the first three fields. The line must also
-                    // have a non-empty field at index 2 or later, otherwise it is skipped as not
-                    // being the header.
+                    // The caption is looked for only in the first three fields, unquoted and
+                    // trimmed as the captions are below. The line must also have a non-empty field
+                    // at index 2 or later, otherwise it is skipped as not being the header.
                     if (MaxCols >= 2)
                     {
-                        if ((e[0] ?? "") == (FirstColumnName ?? ""))
+                        if (RemoveQuota(e[0]).Trim() == (FirstColumnName ?? ""))
                         {
                             break;
                         }
-                        if ((e[1] ?? "") == (FirstColumnName ?? ""))
+                        if (RemoveQuota(e[1]).Trim() == (FirstColumnName ?? ""))
                         {
                             break;
                         }
-                        if ((e[2] ?? "") == (FirstColumnName ?? ""))
+                        if (RemoveQuota(e[2]).Trim() == (FirstColumnName ?? ""))
                         {
                             break;
                         }
@@ -355,7 +358,7 @@ namespace CydaRio
         {
             for (int i = 0; i < Columns.Length; i++)
             {
-                if (Columns[i].File_ColumnName == Name || Columns[i].File_ColumnName2.Contains(Name) || Columns[i].DB_ColumnName == Name)
+                if (Columns[i] != null && (Columns[i].File_ColumnName == Name || Columns[i].File_ColumnName2.Contains(Name) || Columns[i].DB_ColumnName == Name))
                 {
                     return i;
                 }
@@ -697,16 +700,16 @@ namespace CydaRio
 
             // Rejoins fields that were split at a separator inside quotes. A field that ends with
             // a quote but doesn't start with one, or is a lone quote, is appended to the field
-            // before it with a space in place of the separator. The fields after it shift left and
-            // maxcol shrinks. Walking backwards lets a value split into several parts merge step
-            // by step. Example: a,"x,y,z",b splits into a | "x | y | z" | b; i=3 gives a | "x | y
-            // z" | b, then i=2 gives a | "x y z" | b, so maxcol goes from 4 to 2.
+            // before it with the separator put back. The fields after it shift left and maxcol
+            // shrinks. Walking backwards lets a value split into several parts merge step by step.
+            // Example: a,"x,y,z",b splits into a | "x | y | z" | b; i=3 gives a | "x | y,z" | b,
+            // then i=2 gives a | "x,y,z" | b, so maxcol goes from 4 to 2.
             for (int i = maxcol; i >= 1; i += -1)
             {
                 if (!string.IsNullOrEmpty(r[i])
                     && ((!r[i].StartsWith(@"""") && r[i].EndsWith(@"""")) || (r[i].StartsWith(@"""") && r[i].Length == 1)))
                 {
-                    r[i - 1] = r[i - 1] + " " + r[i];
+                    r[i - 1] = r[i - 1] + m_Separator + r[i];
                     for (int j = i, loopTo = maxcol - 1; j <= loopTo; j++)
                     {
                         r[j] = r[j + 1];
@@ -763,7 +766,7 @@ namespace CydaRio
                 {
                     firstcol = false;
                 }
-                sb.Append(col.File_ColumnName ?? "");
+                sb.Append(col?.File_ColumnName ?? "");
             }
             return sb.ToString();
         }

@@ -300,7 +300,7 @@ namespace CydaRio
         {
             if (s == null)
                 return "null";
-            return '\'' + s.Replace("'", "") + '\'';
+            return '\'' + s.Replace("'", "''") + '\'';
         }
         public static string Dbl2SQLStr(double? d, int DigitsAfterPoint = 0)
         {

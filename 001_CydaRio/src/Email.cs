@@ -310,7 +310,7 @@ public class Email
                                     if (item.StartsWith("base64"))
                                         img.TransferEncoding = TransferEncoding.Base64;
                                     else if (item.StartsWith("charset="))
-                                        img.Charset = item;
+                                        img.Charset = item.Substring("charset=".Length);
                                 }
                                 Imgs.Add(img);
                                 string cidPrefix = "cid:";

@@ -53,9 +53,10 @@ namespace CydaRio
                             s = s.Substring(0, i) + p.Text + s.Substring(i + p.Prefix.Length);
                             break;
                     }
-                    // The search restarts one character after the replacement start, so a Prefix
-                    // that appears later inside the inserted text is replaced again.
-                    i = s.IndexOf(p.Prefix, i + 1, StringComparison.CurrentCultureIgnoreCase);
+                    // The search restarts one character after the replacement start (or at the
+                    // end of the text), so a Prefix that appears later inside the inserted text is
+                    // replaced again.
+                    i = s.IndexOf(p.Prefix, Math.Min(i + 1, s.Length), StringComparison.CurrentCultureIgnoreCase);
                 }
             }
             return s;

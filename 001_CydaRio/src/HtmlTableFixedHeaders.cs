@@ -18,7 +18,7 @@ namespace CydaRio
                         //thead.style.transform = ""translate(0,"" + (-bt.y + PageHeaderHeightPx) + ""px)"";
                         thead.css({
                             'z-index': 100,
-                            'transform': 'translateY(' + (-bt.y + 50) + 'px)',
+                            'transform': 'translateY(' + (-bt.y + PageHeaderHeightPx) + 'px)',
                             '-webkit-transform': 'translateY(' + (-bt.y + PageHeaderHeightPx) + 'px)'
                         });
                     else

@@ -235,7 +235,7 @@ namespace CydaRio
 
             var FilePath = GetFileName();
             var TmpFilePath = FilePath + ".tmp";
-            using (var fs = new FileStream(TmpFilePath, FileMode.OpenOrCreate, FileAccess.Write))
+            using (var fs = new FileStream(TmpFilePath, FileMode.Create, FileAccess.Write))
             {
                 using (var aesAlg = Aes.Create())
                 {
@@ -264,8 +264,10 @@ namespace CydaRio
                 }
             }
 
-            File.Delete(FilePath);
-            File.Move(TmpFilePath, FilePath);
+            if (File.Exists(FilePath))
+                File.Replace(TmpFilePath, FilePath, null);
+            else
+                File.Move(TmpFilePath, FilePath);
         }
 
         private static string GetFileName()

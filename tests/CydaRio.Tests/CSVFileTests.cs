@@ -51,6 +51,11 @@ public class CSVFileTests
         Assert.Equal(1, cf.GetColNo("Datum"));
         Assert.Throws<ApplicationException>(() => cf.GetColNo("Nope"));
 
+        using var quoted = Open("Title\n\"Id\"; Name ;Amount\n7;Ann;2\n");
+        Assert.True(quoted.Init([null, new("Name")], FirstColumnName: "Id"));
+        quoted.GetNextLine();
+        Assert.Equal("Ann", quoted[1]);
+
         using var skipped = Open("x;Id;Name\n");
         Assert.Equal("In file there are missing columns: x", Assert.Throws<ApplicationException>(() => skipped.Init([new("x")], SkipColumns: 1)).Message);
     }
@@ -86,8 +91,8 @@ public class CSVFileTests
         using var cf = Open("a;\"x;y;z\";b\n1\n");
         cf.InitNoHeaderLine([new("First"), new("Second"), new("Third", 5)]);
         cf.GetNextLine();
-        Assert.Equal(["a", "x y z", "b"], new[] { cf[0], cf[1], cf[2] });
-        Assert.Equal("a;x y z;b", cf.GetLine());
+        Assert.Equal(["a", "x;y;z", "b"], new[] { cf[0], cf[1], cf[2] });
+        Assert.Equal("a;x;y;z;b", cf.GetLine());
         Assert.Equal("First;Second;Third", cf.GetHeader());
 
         cf.GetNextLine();
@@ -98,6 +103,14 @@ public class CSVFileTests
         Assert.Equal("1;;", cf.GetLine());
         Assert.Equal(2, cf.LP);
         Assert.True(cf.EndOfStream);
+
+        using var skip = new CSVFile(Reader("\"1,234.50\",skip,c\n"), ',', CSVFile.DateAndNumberFormats.UseEnUsFormat, true, true);
+        skip.InitNoHeaderLine([new("N"), null, new("C")]);
+        skip.GetNextLine();
+        Assert.Equal(1234.5, skip.Value_AsDouble(0));
+        Assert.Equal("c", skip[2]);
+        Assert.Equal(2, skip.GetColNo("C"));
+        Assert.Equal("N,,C", skip.GetHeader());
     }
 
     [Fact]

@@ -67,7 +67,7 @@ public class ConvertTests
         var d = new DateTime(2024, 3, 5, 14, 7, 9);
         Assert.Equal("3/5/2024", Date2USAStr(d));
         Assert.Equal("", Date2USAStr(null));
-        Assert.Equal("'OBrien'", Str2SQLStr("O'Brien"));
+        Assert.Equal("'O''Brien'", Str2SQLStr("O'Brien"));
         Assert.Equal("null", Str2SQLStr(null));
         Assert.Equal("1.50", Dbl2SQLStr(1.5, 2));
         Assert.Equal("null", Dbl2SQLStr(null));

@@ -81,6 +81,7 @@ public class HelperTests
         Assert.Equal("Hi Ann, see <a href=\"http://x.test/r\" target=\"_blank\">the report</a> or <a href=\"http://x.test/r\" target=\"_blank\">here</a>. Bye Ann", res);
 
         Assert.Equal("open [link:never closed", EmailBodyHelper.ProcessBody("open [link:never closed", [new(Link, "[link:", "u")]));
+        Assert.Equal("Hi ", EmailBodyHelper.ProcessBody("Hi {name}", [new(Text, "{name}", "")]));
     }
 
     [Fact]
