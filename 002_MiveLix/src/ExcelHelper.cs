@@ -123,7 +123,8 @@ public static class ExcelHelper
     public static Worksheet? Sheets_Find(this Workbook wb, string name, Sheets_Find_Operation operation = Sheets_Find_Operation.ReturnNothing)
     {
         //Look over all the sheets to find one with the given name.
-        foreach (Worksheet ws in wb.Sheets)
+        // Chart sheets are not worksheets and are passed over.
+        foreach (Worksheet ws in wb.Sheets.OfType<Worksheet>())
         {
             // Sheets whose Name cannot be read through COM are skipped rather than ending the
             // search.

@@ -41,10 +41,11 @@ namespace MiveLix
             this.Font = cbo.Font;
             this.ForeColor = cbo.ForeColor;
             this.IntegralHeight = cbo.IntegralHeight;
-            // Items are copied one by one; a DataSource was already assigned above, and with one
-            // set, adding items may throw.
-            foreach (var item in cbo.Items)
-                this.Items.Add(item);
+            // Items are copied one by one, only when there is no DataSource: one was already
+            // assigned above and gives the items itself, and with one set, adding items throws.
+            if (cbo.DataSource == null)
+                foreach (var item in cbo.Items)
+                    this.Items.Add(item);
             this.MaxDropDownItems = cbo.MaxDropDownItems;
             this.MaxLength = cbo.MaxLength;
             this.Sorted = cbo.Sorted;
@@ -251,7 +252,7 @@ namespace MiveLix
                 {
                     int pixelBuffer = 5;
                     TextRenderer.MeasureText(text, control.Font);
-                    Graphics g = Graphics.FromHwnd(control.Handle);
+                    using Graphics g = Graphics.FromHwnd(control.Handle);
                     SizeF s = g.MeasureString(text, control.Font);
 
 
@@ -596,7 +597,7 @@ namespace MiveLix
                                 int userLen = colWidth;
                                 if (iLoop == Columns.Count & extraImageWidth == 0)
                                 {
-                                    userLen = ea.Bounds.Width - colWidth;
+                                    userLen = ea.Bounds.Width;
                                 }
 
                                 // prevColWidth starts at Bounds.X and then adds each column width,
@@ -618,13 +619,14 @@ namespace MiveLix
                                 }
 
                                 var Area = new RectangleF(frameWidth, ea.Bounds.Top, userLen, FontHeight);
-                                ea.Graphics.FillRectangle(new SolidBrush(SystemColors.Control), Area);
+                                ea.Graphics.FillRectangle(SystemBrushes.Control, Area);
                                 ControlPaint.DrawBorder3D(ea.Graphics, Convert.ToInt32(Area.X), Convert.ToInt32(Area.Y), Convert.ToInt32(Area.Width), Convert.ToInt32(Area.Height), _columnHeaderBorderStyle);
                                 string strHead = c.Header;
                                 if ((strHead.Length == 0))
                                     strHead = c.ColumnMember;
                                 ArgumentNullException.ThrowIfNull(ea.Font);
-                                ea.Graphics.DrawString(strHead, new Font(ea.Font, FontStyle.Bold), new SolidBrush(Color.Black), Area);
+                                using (var bold = new Font(ea.Font, FontStyle.Bold))
+                                    ea.Graphics.DrawString(strHead, bold, Brushes.Black, Area);
                             }
 
                             {
@@ -639,15 +641,19 @@ namespace MiveLix
                                     rect.Width = ea.Bounds.Width;
                                 if (((int)ea.State & 1) == 1)
                                 {
-                                    ea.Graphics.FillRectangle(new SolidBrush(SelectionBackColor), rect);
+                                    using (var back = new SolidBrush(SelectionBackColor))
+                                        ea.Graphics.FillRectangle(back, rect);
                                     ArgumentNullException.ThrowIfNull(ea.Font);
-                                    ea.Graphics.DrawString(itemText, ea.Font, new SolidBrush(SelectionForeColor), rect);
+                                    using (var fore = new SolidBrush(SelectionForeColor))
+                                        ea.Graphics.DrawString(itemText, ea.Font, fore, rect);
                                 }
                                 else
                                 {
-                                    ea.Graphics.FillRectangle(new SolidBrush(c.Color), rect);
+                                    using (var back = new SolidBrush(c.Color))
+                                        ea.Graphics.FillRectangle(back, rect);
                                     ArgumentNullException.ThrowIfNull(ea.Font);
-                                    ea.Graphics.DrawString(itemText, ea.Font, new SolidBrush(ea.ForeColor), rect);
+                                    using (var fore = new SolidBrush(ea.ForeColor))
+                                        ea.Graphics.DrawString(itemText, ea.Font, fore, rect);
                                 }
                             }
                             if ((iLoop > 1))
@@ -662,8 +668,8 @@ namespace MiveLix
                                         tempHasHeader = tempHasHeader + 1;
                                 }
                                 // A grey divider is drawn at the left edge of every column after
-                                // the first.
-                                ea.Graphics.DrawLine(Pens.LightGray, prevColWidth + extraImageWidth, itemTop + ea.Bounds.Top + tempHasHeader, prevColWidth + extraImageWidth, FontHeight);
+                                // the first, from below the header band to the foot of the text.
+                                ea.Graphics.DrawLine(Pens.LightGray, prevColWidth + extraImageWidth, ea.Bounds.Top + tempHasHeader, prevColWidth + extraImageWidth, itemTop + FontHeight);
                             }
                             // This must run after drawing, because the current column's left edge
                             // relies on the widths of the columns before it only.
@@ -676,20 +682,23 @@ namespace MiveLix
                         // text NULL.
                         string txt = GetDisplayText("NULL", Items[ea.Index], DisplayMember);
                         ArgumentNullException.ThrowIfNull(ea.Font);
-                        ea.Graphics.DrawString(txt, ea.Font, new SolidBrush(ea.ForeColor), ea.Bounds.Left + extraImageWidth, ea.Bounds.Top);
+                        using (var fore = new SolidBrush(ea.ForeColor))
+                            ea.Graphics.DrawString(txt, ea.Font, fore, ea.Bounds.Left + extraImageWidth, ea.Bounds.Top);
                     }
                 }
                 else
                 {
                     ArgumentNullException.ThrowIfNull(ea.Font);
-                    ea.Graphics.DrawString(Text, ea.Font, new SolidBrush(ea.ForeColor), this.Bounds.Left, this.Bounds.Top);
+                    using (var fore = new SolidBrush(ea.ForeColor))
+                        ea.Graphics.DrawString(Text, ea.Font, fore, ea.Bounds.Left, ea.Bounds.Top);
                 }
 
             }
             catch (Exception)
             {
                 ArgumentNullException.ThrowIfNull(ea.Font);
-                ea.Graphics.DrawString(Text, ea.Font, new SolidBrush(ea.ForeColor), this.Bounds.Left, this.Bounds.Top);
+                using (var fore = new SolidBrush(ea.ForeColor))
+                    ea.Graphics.DrawString(Text, ea.Font, fore, ea.Bounds.Left, ea.Bounds.Top);
             }
             base.OnDrawItem(ea);
         }
@@ -953,10 +962,12 @@ namespace MiveLix
 
         public override bool EditingControlWantsInputKey(Keys keyData, bool dataGridViewWantsInputKey)
         {
-            if ((DropDownStyle == ComboBoxStyle.DropDownList))
+            if ((DropDownStyle != ComboBoxStyle.DropDownList))
             {
-                // Each key returns true, and is kept by the control, only while it can still move
-                // or edit within the text; otherwise the choice is passed to the base class.
+                // Only an edit box has a caret, so a list-style control leaves every key to the
+                // base class. Each key returns true, and is kept by the control, only while it can
+                // still move or edit within the text; otherwise the choice is passed to the base
+                // class.
                 switch (keyData & Keys.KeyCode)
                 {
                     case Keys.Up:

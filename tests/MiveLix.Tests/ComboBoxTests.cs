@@ -35,6 +35,23 @@ public class ComboBoxTests
     }
 
     [Fact]
+    public void ColumnDividersStayInsideTheirItem()
+    {
+        var combo = new Combo { ShowColumns = true };
+        combo.Columns.Add(new Combo.Column("Code", 50));
+        combo.Columns.Add(new Combo.Column("Name", 100));
+        combo.Items.AddRange(new object[] { new Item("A", "x"), new Item("B", "y") });
+        using var bmp = new Bitmap(200, 100);
+        using var g = Graphics.FromImage(bmp);
+        g.Clear(Color.White);
+        var bounds = new Rectangle(0, 60, 200, combo.ItemHeight);
+        Private.Call(combo, "OnDrawItem", new DrawItemEventArgs(g, combo.Font, bounds, 1, DrawItemState.None));
+
+        Assert.Equal(Color.LightGray.ToArgb(), bmp.GetPixel(50, 62).ToArgb());
+        Assert.Equal(Color.White.ToArgb(), bmp.GetPixel(50, 30).ToArgb());
+    }
+
+    [Fact]
     public void DropDownListValueIsTheExactOrFirstStartingItem()
     {
         var combo = new Combo { DropDownStyle = ComboBoxStyle.DropDownList };

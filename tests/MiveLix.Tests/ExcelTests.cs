@@ -38,6 +38,21 @@ public class ExcelHelperTests
         Assert.Equal(2, wb.Sheets.Count);
         Assert.Same(added, wb.Sheets[2]);
         Assert.Same(added, wb.Sheets_FindOrThrow("Data"));
+
+        var withChart = new ChartFirstBook(first);
+        Assert.Same(first, withChart.Sheets_Find("Sheet1"));
+        Assert.Null(withChart.Sheets_Find("Data"));
+    }
+
+    /// <summary>A book whose first sheet is a chart sheet, which is no Worksheet.</summary>
+    private class ChartFirstBook(Worksheet ws) : Workbook, Sheets
+    {
+        public string Name => "Charts.xlsx";
+        public Sheets Sheets => this;
+        public int Count => 2;
+        public object this[object Index] => (int)Index == 1 ? new object() : ws;
+        public Worksheet Add(object After = null) => throw new NotSupportedException();
+        public System.Collections.IEnumerator GetEnumerator() => new[] { new object(), ws }.GetEnumerator();
     }
 
     [Fact]
