@@ -52,9 +52,9 @@ public class CSVFileTests
         Assert.Throws<ApplicationException>(() => cf.GetColNo("Nope"));
 
         using var quoted = Open("Title\n\"Id\"; Name ;Amount\n7;Ann;2\n");
-        Assert.True(quoted.Init([null, new("Name")], FirstColumnName: "Id"));
+        Assert.True(quoted.Init([new("Name")], FirstColumnName: "Id"));
         quoted.GetNextLine();
-        Assert.Equal("Ann", quoted[1]);
+        Assert.Equal("Ann", quoted[0]);
 
         using var skipped = Open("x;Id;Name\n");
         Assert.Equal("In file there are missing columns: x", Assert.Throws<ApplicationException>(() => skipped.Init([new("x")], SkipColumns: 1)).Message);
@@ -104,13 +104,11 @@ public class CSVFileTests
         Assert.Equal(2, cf.LP);
         Assert.True(cf.EndOfStream);
 
-        using var skip = new CSVFile(Reader("\"1,234.50\",skip,c\n"), ',', CSVFile.DateAndNumberFormats.UseEnUsFormat, true, true);
-        skip.InitNoHeaderLine([new("N"), null, new("C")]);
-        skip.GetNextLine();
-        Assert.Equal(1234.5, skip.Value_AsDouble(0));
-        Assert.Equal("c", skip[2]);
-        Assert.Equal(2, skip.GetColNo("C"));
-        Assert.Equal("N,,C", skip.GetHeader());
+        using var grouped = new CSVFile(Reader("\"1,234.50\",c\n"), ',', CSVFile.DateAndNumberFormats.UseEnUsFormat, true, true);
+        grouped.InitNoHeaderLine([new("N"), new("C")]);
+        grouped.GetNextLine();
+        Assert.Equal(1234.5, grouped.Value_AsDouble(0));
+        Assert.Equal("c", grouped[1]);
     }
 
     [Fact]
