@@ -538,6 +538,7 @@ namespace MiveLix
 
             ea.DrawBackground();
             ea.DrawFocusRectangle();
+            using var fore = new SolidBrush(ea.ForeColor);
             int extraImageWidth = 0;
             // An item taller than ItemHeight is the enlarged first row, so only that row draws
             // headers, and its text is pushed down by one FontHeight.
@@ -644,16 +645,15 @@ namespace MiveLix
                                     using (var back = new SolidBrush(SelectionBackColor))
                                         ea.Graphics.FillRectangle(back, rect);
                                     ArgumentNullException.ThrowIfNull(ea.Font);
-                                    using (var fore = new SolidBrush(SelectionForeColor))
-                                        ea.Graphics.DrawString(itemText, ea.Font, fore, rect);
+                                    using (var selectedFore = new SolidBrush(SelectionForeColor))
+                                        ea.Graphics.DrawString(itemText, ea.Font, selectedFore, rect);
                                 }
                                 else
                                 {
                                     using (var back = new SolidBrush(c.Color))
                                         ea.Graphics.FillRectangle(back, rect);
                                     ArgumentNullException.ThrowIfNull(ea.Font);
-                                    using (var fore = new SolidBrush(ea.ForeColor))
-                                        ea.Graphics.DrawString(itemText, ea.Font, fore, rect);
+                                    ea.Graphics.DrawString(itemText, ea.Font, fore, rect);
                                 }
                             }
                             if ((iLoop > 1))
@@ -682,23 +682,20 @@ namespace MiveLix
                         // text NULL.
                         string txt = GetDisplayText("NULL", Items[ea.Index], DisplayMember);
                         ArgumentNullException.ThrowIfNull(ea.Font);
-                        using (var fore = new SolidBrush(ea.ForeColor))
-                            ea.Graphics.DrawString(txt, ea.Font, fore, ea.Bounds.Left + extraImageWidth, ea.Bounds.Top);
+                        ea.Graphics.DrawString(txt, ea.Font, fore, ea.Bounds.Left + extraImageWidth, ea.Bounds.Top);
                     }
                 }
                 else
                 {
                     ArgumentNullException.ThrowIfNull(ea.Font);
-                    using (var fore = new SolidBrush(ea.ForeColor))
-                        ea.Graphics.DrawString(Text, ea.Font, fore, ea.Bounds.Left, ea.Bounds.Top);
+                    ea.Graphics.DrawString(Text, ea.Font, fore, ea.Bounds.Left, ea.Bounds.Top);
                 }
 
             }
             catch (Exception)
             {
                 ArgumentNullException.ThrowIfNull(ea.Font);
-                using (var fore = new SolidBrush(ea.ForeColor))
-                    ea.Graphics.DrawString(Text, ea.Font, fore, ea.Bounds.Left, ea.Bounds.Top);
+                ea.Graphics.DrawString(Text, ea.Font, fore, ea.Bounds.Left, ea.Bounds.Top);
             }
             base.OnDrawItem(ea);
         }
