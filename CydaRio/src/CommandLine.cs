@@ -100,7 +100,6 @@ namespace CydaRio
         {
             bool ret = false;
             string s = "";
-            ret = false;
             // An empty value ("/D:") means today. A value not starting with + or - must begin
             // yyyymmdd, e.g. 20240315; any characters after the eighth are ignored.
             if (ReadString(Nazwa, ref s))
@@ -319,7 +318,6 @@ namespace CydaRio
         public static bool ReadInteger(string Nazwa, ref int wynik)
         {
             bool ret = false;
-            ret = false;
             int lp;
             int koniec_nazwy;
             int koniec_liczby;
@@ -388,7 +386,6 @@ namespace CydaRio
         public static bool ReadString(string Nazwa, ref string wynik)
         {
             bool ret = false;
-            ret = false;
             int koniec_nazwy;
             int lp;
             int i;
@@ -461,7 +458,6 @@ namespace CydaRio
         public static bool ReadStrings(string Nazwa, ref string[] wynik)
         {
             bool ret = false;
-            ret = false;
             int lp;
             int i;
             int ii;

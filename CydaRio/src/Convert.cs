@@ -506,7 +506,7 @@ namespace CydaRio
             if (Value > max)
                 Value = max;
             H = (Value.Value - min.Value) / (max.Value - min.Value);
-            H = (decimal)FromColor + (H * (decimal)(ToColor - FromColor));
+            H = FromColor + (H * (ToColor - FromColor));
             return Convert.HSVtoHtml((int)H, 100, 100);
         }
     }

@@ -6,24 +6,24 @@ namespace CydaRio
     {
         public static DateTime DateMin(DateTime d1, DateTime?[] l)
         {
-            var ree = d1;
+            var ret = d1;
             foreach (var l1 in l)
             {
-                if (l1.HasValue && l1 < ree) ree = l1.Value;
+                if (l1.HasValue && l1 < ret) ret = l1.Value;
             }
 
-            return ree;
+            return ret;
 
         }
         public static DateTime DateMax(DateTime d1, DateTime?[] l)
         {
-            var ree = d1;
+            var ret = d1;
             foreach (var l1 in l)
             {
-                if (l1.HasValue && l1 > ree) ree = l1.Value;
+                if (l1.HasValue && l1 > ret) ret = l1.Value;
             }
 
-            return ree;
+            return ret;
 
         }
     }

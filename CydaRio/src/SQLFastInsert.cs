@@ -34,8 +34,7 @@ namespace CydaRio
 
         public object get_Value(string ColName)
         {
-            var value = m_OrgValues[ColName];
-            return value;
+            return m_OrgValues[ColName];
         }
 
         private string m_TableName;
