@@ -207,9 +207,8 @@ public class ExcelMassPasteHelper
     private void CopyToClipboard(string html)
     {
         //http://www.codeproject.com/Articles/54206/NET-C-How-To-Copy-rich-text-and-HTML-to-the-Clipboard
-        string html_dh = GetHtmlData(html);
         DataObject data = new();
-        data.SetData(DataFormats.Html, html_dh);
+        data.SetData(DataFormats.Html, GetHtmlData(html));
         Clipboard.SetDataObject(data);
     }
 
@@ -233,16 +232,16 @@ public class ExcelMassPasteHelper
         int iEndFragment = sb.Length;
         // The fragment end is the fragment start plus the UTF-8 byte length of html, so non-ASCII
         // text in the fragment is counted in bytes.
-        int iStartFragmentOff = iStartFragment + Encoding.UTF8.GetBytes(html).Length;
+        int iEndFragmentOff = iStartFragment + Encoding.UTF8.GetBytes(html).Length;
         sb.Append("<!--EndFragment-->\r\n</table>\r\n</body>\r\n</html>\r\n");
         // The document end is the fragment end plus the length of the closing markup.
-        int iHtmlEnd = sb.Length - iEndFragment + iStartFragmentOff;
+        int iHtmlEnd = sb.Length - iEndFragment + iEndFragmentOff;
 
         // Backfill the variables above to complete the clipboard string information.
         sb.Replace("<<<<<<<1", string.Format("{0,8}", iHeaderEnd));
         sb.Replace("<<<<<<<2", string.Format("{0,8}", iHtmlEnd));
         sb.Replace("<<<<<<<3", string.Format("{0,8}", iStartFragment));
-        sb.Replace("<<<<<<<4", string.Format("{0,8}", iStartFragmentOff));
+        sb.Replace("<<<<<<<4", string.Format("{0,8}", iEndFragmentOff));
 
         // All Done!
         return sb.ToString();

@@ -30,11 +30,9 @@ namespace MiveLix
 
         public bool OurOpenMDIForm(FormBase f)
         {
-            bool ok;
             try
             {
-                ok = OurCloseAllMDIForm();
-                if (!ok)
+                if (!OurCloseAllMDIForm())
                     return false;
 
                 f.MinimizeBox = false;
@@ -63,8 +61,8 @@ namespace MiveLix
         public static bool OurOpenMDIFormFromOtherMDIForm(Form PrevForm, FormBase NextForm)
         {
             // Only children of a MainFormBase can hand over to another child window.
-            if (PrevForm.MdiParent is not MainFormBase StDBPR) throw new ApplicationException("Internal error: PrevForm.parent is not inherit from StartDBForm!");
-            return StDBPR.OurOpenMDIForm(NextForm);
+            if (PrevForm.MdiParent is not MainFormBase mainForm) throw new ApplicationException("Internal error: PrevForm.parent is not inherit from StartDBForm!");
+            return mainForm.OurOpenMDIForm(NextForm);
         }
 
         private void OnThreadException(object? sender, ThreadExceptionEventArgs e)

@@ -287,8 +287,7 @@ namespace MiveLix
             {
                 get
                 {
-                    Column c = default;
-                    c = (Column)List[index];
+                    var c = (Column)List[index];
                     // A null stored in the list throws here rather than being returned.
                     ArgumentNullException.ThrowIfNull(c);
                     return c;
@@ -587,15 +586,13 @@ namespace MiveLix
                             iLoop = iLoop + 1;
                             if (iLoop == 1)
                                 prevColWidth = ea.Bounds.X;
-                            // colWidth is an absolute right edge (Bounds.X plus the column width),
-                            // not a plain width, and it is used as a rectangle width below.
-                            int colWidth = ea.Bounds.X + c.Width;
-                            int colX = ea.Bounds.Y;
-                            int colHeight = ea.Bounds.Height;
+                            // colRight is the column's right edge (Bounds.X plus its width), and it
+                            // is used as a rectangle width below.
+                            int colRight = ea.Bounds.X + c.Width;
 
                             if ((MultiLineItems) & (_showColumnHeaders))
                             {
-                                int userLen = colWidth;
+                                int userLen = colRight;
                                 if (iLoop == Columns.Count & extraImageWidth == 0)
                                 {
                                     userLen = ea.Bounds.Width;
@@ -604,11 +601,11 @@ namespace MiveLix
                                 // prevColWidth starts at Bounds.X and then adds each column width,
                                 // so this adds Bounds.X a second time. Example: X 0 with widths 40
                                 // and 60 puts the second column at 40.
-                                int frameWidth = ea.Bounds.X + prevColWidth;
+                                int frameLeft = ea.Bounds.X + prevColWidth;
 
                                 if (iLoop > 1)
                                 {
-                                    frameWidth = frameWidth + extraImageWidth;
+                                    frameLeft = frameLeft + extraImageWidth;
                                     if (iLoop == Columns.Count)
                                     {
                                         userLen = ea.Bounds.Width;
@@ -619,7 +616,7 @@ namespace MiveLix
                                     userLen = userLen + extraImageWidth;
                                 }
 
-                                var Area = new RectangleF(frameWidth, ea.Bounds.Top, userLen, FontHeight);
+                                var Area = new RectangleF(frameLeft, ea.Bounds.Top, userLen, FontHeight);
                                 ea.Graphics.FillRectangle(SystemBrushes.Control, Area);
                                 ControlPaint.DrawBorder3D(ea.Graphics, Convert.ToInt32(Area.X), Convert.ToInt32(Area.Y), Convert.ToInt32(Area.Width), Convert.ToInt32(Area.Height), _columnHeaderBorderStyle);
                                 string strHead = c.Header;
@@ -635,12 +632,12 @@ namespace MiveLix
                                 const int dif2 = 2;
                                 RectangleF rect;
                                 itemText = GetDisplayText(c.DisplayNullAs, Items[ea.Index], c.ColumnMember);
-                                rect = new RectangleF(ea.Bounds.X + prevColWidth + extraImageWidth, itemTop, colWidth, FontHeight + dif2);
+                                rect = new RectangleF(ea.Bounds.X + prevColWidth + extraImageWidth, itemTop, colRight, FontHeight + dif2);
                                 // The last column is stretched to the full item width so no
                                 // unfilled strip is left on the right.
                                 if ((iLoop == Columns.Count))
                                     rect.Width = ea.Bounds.Width;
-                                if (((int)ea.State & 1) == 1)
+                                if ((ea.State & DrawItemState.Selected) == DrawItemState.Selected)
                                 {
                                     using (var back = new SolidBrush(SelectionBackColor))
                                         ea.Graphics.FillRectangle(back, rect);
@@ -737,19 +734,19 @@ namespace MiveLix
                 list = Items;
             }
             AutosizeColumns(list);
-            int ttlWdth = 0;
+            int totalWidth = 0;
             foreach (Column c in _columns)
-                ttlWdth = ttlWdth + c.Width;
+                totalWidth = totalWidth + c.Width;
 
             // When no column has a width, DropDownWidth is left unchanged.
-            if (ttlWdth > 0)
+            if (totalWidth > 0)
             {
                 // Room for a vertical scroll bar is added only when there are more than
                 // MinItemsForScrollBar items. Example: widths 80 and 120 with 10 items give 200 +
                 // 36 = 236.
                 if ((Items.Count > MinItemsForScrollBar))
-                    ttlWdth = ttlWdth + ScrollBarWidth;
-                DropDownWidth = ttlWdth;
+                    totalWidth = totalWidth + ScrollBarWidth;
+                DropDownWidth = totalWidth;
             }
             PerformResize = false;
         }
@@ -780,15 +777,11 @@ namespace MiveLix
 
         private string GetDisplayText(string displayNullAs, object item, string member)
         {
-            string result;
-            object obj;
-            obj = ReflectValue(item, member);
+            object obj = ReflectValue(item, member);
             // Both null and DBNull are shown as displayNullAs.
             if ((obj == null | Information.IsDBNull(obj)))
                 return displayNullAs;
-            result = obj.ToString() ?? displayNullAs;
-
-            return result;
+            return obj.ToString() ?? displayNullAs;
         }
 
         /// <summary>
@@ -800,9 +793,8 @@ namespace MiveLix
         {
             try
             {
-                if (item is DataRowView)
+                if (item is DataRowView drv)
                 {
-                    var drv = (DataRowView)item;
                     if (drv.DataView.Table != null && drv.DataView.Table.Columns.Contains(member))
                     {
                         if (Information.IsDBNull(drv[member]))
