@@ -42,11 +42,11 @@ namespace CydaRio
             }
             else if (m_ProgramTitle.GetUpperBound(0) < index)
             {
-                var temp_Array = m_ProgramTitle;
+                var oldTitles = m_ProgramTitle;
                 m_ProgramTitle = new string[index + 1];
-                if (temp_Array is object)
+                if (oldTitles is object)
                 {
-                    System.Array.Copy(temp_Array, m_ProgramTitle, Math.Min(index + 1, temp_Array.Length));
+                    System.Array.Copy(oldTitles, m_ProgramTitle, Math.Min(index + 1, oldTitles.Length));
                 }
             }
 

@@ -7,12 +7,12 @@ namespace CydaRio
 
 		public static string OurTimeSpanToString(this TimeSpan ts)
 		{
-			int temp = (int)ts.TotalMinutes;
-			if (temp <= 59)
-				return $"{temp}min";
+			int minutes = (int)ts.TotalMinutes;
+			if (minutes <= 59)
+				return $"{minutes}min";
 			// TotalMinutes is truncated, so seconds are dropped; for example, 125 minutes gives
 			// "2h 05min".
-			return $"{(temp / 60)}h {(temp % 60).ToString("00")}min";
+			return $"{(minutes / 60)}h {(minutes % 60).ToString("00")}min";
 		}
 
 		public static DateTime StartOfSchoolYear()

@@ -113,14 +113,14 @@ namespace CydaRio
         {
             for (var c = 0; c <= cf.Columns.GetUpperBound(0); c++)
             {
-                var cfcc = cf.Columns[c];
-                var name = cfcc?.DB_ColumnName;
-                if (cfcc != null && !string.IsNullOrEmpty(name))
+                var column = cf.Columns[c];
+                var name = column?.DB_ColumnName;
+                if (column != null && !string.IsNullOrEmpty(name))
                 {
                     switch (cf.Columns[c].ColumnType)
                     {
                         case CSVFile.Column.ColumnTypes.type_Unknown:
-                            throw new ApplicationException("Column type is required for column: " + cfcc.DB_ColumnName);
+                            throw new ApplicationException("Column type is required for column: " + column.DB_ColumnName);
                         case CSVFile.Column.ColumnTypes.type_String:
                             Line_SetString(name, cf.Value_AsString(c, false), true);
                             break;
@@ -137,7 +137,7 @@ namespace CydaRio
                             Line_SetInteger(name, (int?) cf.Value_AsDouble(c, false));
                             break;
                         default:
-                            throw new ApplicationException("Unsupported column type: " + cfcc.ColumnType);
+                            throw new ApplicationException("Unsupported column type: " + column.ColumnType);
                     }
                 }
             }

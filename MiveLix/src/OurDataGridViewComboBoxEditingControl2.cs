@@ -592,31 +592,31 @@ namespace MiveLix
 
                             if ((MultiLineItems) & (_showColumnHeaders))
                             {
-                                int userLen = colRight;
+                                int headerWidth = colRight;
                                 if (iLoop == Columns.Count & extraImageWidth == 0)
                                 {
-                                    userLen = ea.Bounds.Width;
+                                    headerWidth = ea.Bounds.Width;
                                 }
 
                                 // prevColWidth starts at Bounds.X and then adds each column width,
                                 // so this adds Bounds.X a second time. Example: X 0 with widths 40
                                 // and 60 puts the second column at 40.
-                                int frameLeft = ea.Bounds.X + prevColWidth;
+                                int headerLeft = ea.Bounds.X + prevColWidth;
 
                                 if (iLoop > 1)
                                 {
-                                    frameLeft = frameLeft + extraImageWidth;
+                                    headerLeft = headerLeft + extraImageWidth;
                                     if (iLoop == Columns.Count)
                                     {
-                                        userLen = ea.Bounds.Width;
+                                        headerWidth = ea.Bounds.Width;
                                     }
                                 }
                                 else
                                 {
-                                    userLen = userLen + extraImageWidth;
+                                    headerWidth = headerWidth + extraImageWidth;
                                 }
 
-                                var Area = new RectangleF(frameLeft, ea.Bounds.Top, userLen, FontHeight);
+                                var Area = new RectangleF(headerLeft, ea.Bounds.Top, headerWidth, FontHeight);
                                 ea.Graphics.FillRectangle(SystemBrushes.Control, Area);
                                 ControlPaint.DrawBorder3D(ea.Graphics, Convert.ToInt32(Area.X), Convert.ToInt32(Area.Y), Convert.ToInt32(Area.Width), Convert.ToInt32(Area.Height), _columnHeaderBorderStyle);
                                 string strHead = c.Header;
@@ -655,18 +655,18 @@ namespace MiveLix
                             }
                             if ((iLoop > 1))
                             {
-                                int tempHasHeader = 0;
+                                int headerHeight = 0;
                                 if ((MultiLineItems) && (_showColumnHeaders))
                                 {
-                                    tempHasHeader = FontHeight + 1;
+                                    headerHeight = FontHeight + 1;
                                     // One more pixel is left below the header unless the border
                                     // style includes the Adjust flag.
                                     if (!(((int)_columnHeaderBorderStyle & (int)Border3DStyle.Adjust) == (int)Border3DStyle.Adjust))
-                                        tempHasHeader = tempHasHeader + 1;
+                                        headerHeight = headerHeight + 1;
                                 }
                                 // A grey divider is drawn at the left edge of every column after
                                 // the first, from below the header band to the foot of the text.
-                                ea.Graphics.DrawLine(Pens.LightGray, prevColWidth + extraImageWidth, ea.Bounds.Top + tempHasHeader, prevColWidth + extraImageWidth, itemTop + FontHeight);
+                                ea.Graphics.DrawLine(Pens.LightGray, prevColWidth + extraImageWidth, ea.Bounds.Top + headerHeight, prevColWidth + extraImageWidth, itemTop + FontHeight);
                             }
                             // This must run after drawing, because the current column's left edge
                             // relies on the widths of the columns before it only.
